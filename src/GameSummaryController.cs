@@ -136,7 +136,7 @@ public class GameSummaryController : MonoBehaviour
 
 		// Local login data and aptitude images are removed only after every uploader has
 		// succeeded.
-		SavedLogin.Delete(DeviceUtils.GetDataDirectory());
+		SCSavedLogin.Delete(DeviceUtils.GetDataDirectory());
 		// Directory.Delete throws DirectoryNotFoundException if the aptitude image directory does
 		// not exist.
 		Directory.Delete(DeviceUtils.GetDataDirectory("aptitude_images"), true);

@@ -58,7 +58,7 @@ public class InstructionController : MonoBehaviour
     {
         // Instruction events go to the personality or aptitude logger depending on the current
         // level type.
-        api = LevelUtils.GetCurrentLevelType() == LevelType.PERSONALITY ? ALTADOR.personalityInstance : ALTADOR.aptitudeInstance;
+        api = LevelUtils.GetCurrentLevelType() == LevelType.PERSONALITY ? SCAPI.personalityInstance : SCAPI.aptitudeInstance;
         instructionActions = GetComponent<InstructionActions>();
         if (instructionActions == null)
             return; //if this component is null we just use the default implementation of instructions.

@@ -10,12 +10,12 @@ public class MuteButton : MonoBehaviour
     public Sprite muteIcon, soundIcon;
 
     private bool mute;
-    private ALTADOR.MetricsLogger Log;
+    private SCAPI.MetricsLogger Log;
     private string levelId;
 
     public void Awake()
     {
-        Log = ALTADOR.GetLoggerForScene();
+        Log = SCAPI.GetLoggerForScene();
         levelId = LevelUtils.GetCurrentLevelId();
         
         // A missing key counts as unmuted.

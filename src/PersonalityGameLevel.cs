@@ -8,7 +8,7 @@ public class PersonalityGameLevel : GameLevel
 {
     protected override IAPI GetApi()
     {
-        return ALTADOR.personalityInstance;
+        return SCAPI.personalityInstance;
     }
 
     protected override SessionUploader GetSessionUploader()

@@ -116,13 +116,13 @@ public class PracticeLevelController : PersonalityGameLevel
 
     IEnumerator GameSequence()
     {
-        audioManager.PlayFancy(backgroundSound, backgroundVolume, loop: true);
+        audioManager.PlayFancy(backgroundSound, backgroundVolume, loopSound: true);
 
         yield return StartCoroutine(DoLevelStart());
 
         // Assigned only after DoLevelStart completes; a tap before this point would reach
         // BrochureTapped with a null api.
-        api = ALTADOR.personalityInstance;
+        api = SCAPI.personalityInstance;
         loadingIndicator.SetActive(false);
 
         StartCoroutine(AudioUtils.FadeAudioIn(1f));

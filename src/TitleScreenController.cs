@@ -441,7 +441,7 @@ public class TitleScreenController : MonoBehaviour
                 }
 
                 // Valid player key and password so save them now
-                SavedLogin.Save(DeviceUtils.GetDataDirectory(), inputPlayerKey, sessionKeyPrs, pin);
+                SCSavedLogin.Save(DeviceUtils.GetDataDirectory(), inputPlayerKey, sessionKeyPrs, pin);
 
                 // The error reporter gets both session keys joined by "|", for example "k1|k2".
                 SCErrorReporter.instance.SetSessionInfo(inputPlayerKey,
@@ -522,7 +522,7 @@ public class TitleScreenController : MonoBehaviour
     {
         if (savedLogin != null && savedLogin.playerKey == inputPlayerKey)
         {
-            SavedLogin.Delete(DeviceUtils.GetDataDirectory());
+            SCSavedLogin.Delete(DeviceUtils.GetDataDirectory());
             savedLogin = null;
         }
         if (deepLinkObject != null)
