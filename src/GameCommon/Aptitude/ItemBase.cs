@@ -1,0 +1,10 @@
+using System;
+
+namespace GameCommon.Aptitude {
+[Serializable]
+public abstract class ItemBase : IItem {
+    public int id;
+
+    public int idValue { get { return id; } }
+}
+}
