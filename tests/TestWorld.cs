@@ -1,0 +1,109 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[CollectionDefinition("Engine")]
+public class EngineCollection { }
+
+/// <summary>A fresh engine world: data folder, persistentDataPath, and (on demand) a metrics server.</summary>
+public sealed class TestWorld : IDisposable
+{
+	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "libtests-" + Guid.NewGuid().ToString("N"));
+	public MetricsServer Server;
+	public int Port;
+	public string Url => "http://127.0.0.1:" + Port + "/";
+
+	public TestWorld()
+	{
+		Host.Reset();
+		Directory.CreateDirectory(DataDir);
+		Application.persistentDataPath = DataDir;
+	}
+
+	public TestWorld StartServer()
+	{
+		string players = Path.Combine(DataDir, "players.json");
+		File.WriteAllText(players, "{\"support_email\":\"help@example.com\",\"levels\":[\"practice\"],\"players\":[{\"key\":\"alice\"}]}");
+		Server = new MetricsServer(players, null) { Log = null };
+		Port = FreePort();
+		Server.Start(Port);
+		return this;
+	}
+
+	public static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	/// <summary>Runs routine on owner until it ends, stepping frames in real time (replies come from threads).</summary>
+	public static void RunToEnd(MonoBehaviour owner, IEnumerator routine)
+	{
+		bool done = false;
+		owner.StartCoroutine(Then(routine, () => done = true));
+		Assert.True(Pump(() => done), "coroutine did not finish");
+	}
+
+	/// <summary>Frames until condition holds or seconds of real time pass.</summary>
+	public static bool Pump(Func<bool> condition, double seconds = 20)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds) return false;
+			Host.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		return true;
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action after)
+	{
+		yield return routine;
+		after();
+	}
+
+	public static void LoadScene(string name, Action build)
+	{
+		Host.RegisterScene(name, build);
+		UnityEngine.SceneManagement.SceneManager.LoadScene(name);
+	}
+
+	/// <summary>A GNU .mo catalog; a key "ctx\u0004id" has a context, "one\0many" is a plural.</summary>
+	public static void WriteMo(string path, IDictionary<string, string> entries)
+	{
+		var all = new SortedDictionary<string, string>(StringComparer.Ordinal)
+			{ { "", "Content-Type: text/plain; charset=UTF-8\nPlural-Forms: nplurals=2; plural=(n != 1);\n" } };
+		foreach (var e in entries) all[e.Key] = e.Value;
+		var ids = all.Keys.Select(Encoding.UTF8.GetBytes).ToList();
+		var strs = all.Values.Select(Encoding.UTF8.GetBytes).ToList();
+		int n = all.Count, offset = 28 + 16 * n;
+		var w = new BinaryWriter(File.Create(path));
+		foreach (int v in new[] { unchecked((int)0x950412de), 0, n, 28, 28 + 8 * n, 0, offset }) w.Write(v);
+		foreach (var list in new[] { ids, strs })
+			foreach (var b in list) { w.Write(b.Length); w.Write(offset); offset += b.Length + 1; }
+		foreach (var list in new[] { ids, strs })
+			foreach (var b in list) { w.Write(b); w.Write((byte)0); }
+		w.Dispose();
+	}
+
+	public void Dispose()
+	{
+		Server?.Stop();
+		Host.Reset();
+		try { Directory.Delete(DataDir, true); } catch (IOException) { }
+	}
+}
+
+/// <summary>A behaviour to run coroutines on.</summary>
+public class Runner : MonoBehaviour { }
