@@ -138,7 +138,7 @@ public class MetricsServer
         if (key == null || !players.TryGetValue(key, out var player)
             || (!string.IsNullOrEmpty(player.pin) && Str(req, "hash") != player.pin)) { reply = Code(1011); return 404; }
         if (player.replyCode != null) { reply = Code(player.replyCode.Value); return 200; }
-        var last = player.sessions.LastOrDefault(s => s.Active);
+        var last = player.sessions.LastOrDefault(s => s.Active || s.key == Str(req, "session_key"));
         if (last != null && !last.AllCompleted) { reply = SessionReply(1015, last); return 200; }
         if ((last != null || player.completed) && !player.retake) { reply = Code(1016); return 409; }
         var session = new Session { player = player };
