@@ -297,9 +297,9 @@ public class PracticeLevelController : PersonalityGameLevel
             }
 
             // Uses a fixed 2, not maxConsecutiveFailures. With the default of 2 the loop ends
-            // before this branch can matter; with a higher limit, two failures in a row still
-            // raise the length and reset the count.
-            if (consecutiveFailures == 2)
+            // instead; with a higher limit, two failures in a row still raise the length and
+            // reset the count.
+            if (consecutiveFailures == 2 && consecutiveFailures < maxConsecutiveFailures)
             {
                 sequenceLength += sequenceIncrease;
 				consecutiveFailures = 0;

@@ -238,8 +238,8 @@ public class TitleScreenController : MonoBehaviour
                 SetLoginInteractable(false);
 
                 // Uploads repeat until one succeeds, with an error shown after each failure. The
-                // login controls stay disabled the whole time, so the player cannot get past a
-                // failing upload.
+                // login controls stay disabled the whole time, but for OK while an error shows, so
+                // the player cannot get past a failing upload.
                 do
                 {
                     yield return StartCoroutine(sessionUploader.UploadSavedSessions());
@@ -810,6 +810,8 @@ public class TitleScreenController : MonoBehaviour
             message = I18n.FormatString(I18n._("msg", "An error has occurred (code {0}). Please contact the support email address provided in your invitation."), MetricsApiUtils.FormatErrorCode(sessionUploader.lastFailureResponse));
         }
 
+        loginInputBox.ToggleOkButtons(true);
         yield return StartCoroutine(loginInputBox.DisplayFailure(message));
+        loginInputBox.ToggleOkButtons(false);
     }
 }

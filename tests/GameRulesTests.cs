@@ -11,7 +11,7 @@ using Xunit;
 [Collection("Engine")]
 public class GameRulesTests
 {
-	static readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-rules-tests-" + Environment.ProcessId);
+	static readonly string DataDir = Shared.DataDir;
 
 	public GameRulesTests()
 	{

@@ -5,12 +5,53 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using Xunit;
 
 [CollectionDefinition("Engine")]
 public class EngineCollection { }
+
+/// <summary>
+/// The world the game's tests share, made before anything reads GlobalConsts (which reads config.ini
+/// once) or SCAPI (which builds its API instances once): one data folder and one metrics server.
+/// </summary>
+public static class Shared
+{
+	public static readonly string DataDir = Path.Combine(Path.GetTempPath(), "gametests-" + Environment.ProcessId);
+	public static readonly string PlayersFile = Path.Combine(DataDir, "players.json");
+	public static MetricsServer Server, Serving;
+	public static int Port;
+	public static string Url => "http://127.0.0.1:" + Port + "/";
+
+	[ModuleInitializer]
+	internal static void Init()
+	{
+		Directory.CreateDirectory(DataDir);
+		var players = Enumerable.Range(1, 20).Select(i => "{\"key\":\"p" + i + "\"}").Concat(new[] {
+			"{\"key\":\"pin1\",\"pin\":\"1234\"}", "{\"key\":\"done\",\"retake\":false,\"completed\":true}", "{\"key\":\"odd\",\"reply_code\":1099}" });
+		File.WriteAllText(PlayersFile, "{\"support_email\":\"help@example.com\",\"app_download_url\":\"http://127.0.0.1/download\","
+			+ "\"levels\":[\"practice\"],\"players\":[" + string.Join(",", players) + "]}");
+		Port = TestWorld.FreePort();
+		Serve(Server = new MetricsServer(PlayersFile, null) { Log = null });
+		// A proxy user without a url: HTTP_PROXY must stay null (a url would send the game's requests through it).
+		File.WriteAllText(Path.Combine(DataDir, "config.ini"), "[debug]\napi_url = " + Url + "\n[proxy]\nusername = someone\n");
+		Debug.isDebugBuild = true;
+		Application.persistentDataPath = DataDir;
+		RuntimeHelpers.RunClassConstructor(typeof(GlobalConsts).TypeHandle);
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => { Serve(null); try { Directory.Delete(DataDir, true); } catch (IOException) { } };
+	}
+
+	/// <summary>Puts server (null: none) on the shared port in place of the one serving there.</summary>
+	public static void Serve(MetricsServer server)
+	{
+		if (server == Serving) return;
+		Serving?.Stop();
+		Serving = server;
+		server?.Start(Port);
+	}
+}
 
 /// <summary>A fresh engine world: data folder, persistentDataPath, and (on demand) a metrics server.</summary>
 public sealed class TestWorld : IDisposable
@@ -101,6 +142,7 @@ public sealed class TestWorld : IDisposable
 	{
 		Server?.Stop();
 		Host.Reset();
+		Application.persistentDataPath = Shared.DataDir;
 		try { Directory.Delete(DataDir, true); } catch (IOException) { }
 	}
 }
