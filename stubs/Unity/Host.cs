@@ -19,7 +19,7 @@ namespace UnityEngine
 		public static IEnumerable<GameObject> AllObjects => World.objects.FindAll(o => !o.destroyed);
 
 		// A clean world: every object destroyed (OnDisable/OnDestroy run), no coroutines, no pending loads,
-		// the empty start scene active, input cleared, time 0, and no subscribers to SceneManager's events or
+		// the empty start scene active, input cleared, time 0, and no subscribers to SceneManager.sceneLoaded or
 		// Application.logMessageReceived. Registered scene builders and host settings (paths, platform) stay.
 		public static void Reset()
 		{
@@ -68,18 +68,6 @@ namespace UnityEngine
 			while (Time.clock < end - 1e-6) Frame();
 		}
 
-		// Frames until condition() is true (checked before each frame); false when maxSeconds of game time pass first.
-		public static bool RunUntil(Func<bool> condition, float maxSeconds)
-		{
-			double end = Time.clock + maxSeconds;
-			while (!condition())
-			{
-				if (Time.clock >= end - 1e-6) return false;
-				Frame();
-			}
-			return true;
-		}
-
 		// GetKeyDown is true for the next frame, GetKey until KeyUp.
 		public static void KeyDown(KeyCode key) => Input.Press(key);
 
@@ -94,9 +82,6 @@ namespace UnityEngine
 			Input.Release(KeyCode.Mouse0);
 		}
 
-		// Input.touches from the next frame on, until set again.
-		public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches ?? new Touch[0]);
-
 		// If target is active in hierarchy and has an enabled, interactable Button: OnPointerDown, OnPointerUp and
 		// OnPointerClick (Button: onClick.Invoke()) on its active components, exceptions logged. Returns whether it clicked.
 		public static bool Click(GameObject target)
@@ -106,8 +91,7 @@ namespace UnityEngine
 			if (button == null || !button.isActiveAndEnabled || !button.IsInteractable()) return false;
 			var data = new PointerEventData(EventSystem.current)
 			{
-				position = target.transform.position, pressPosition = target.transform.position,
-				pointerId = -1, clickCount = 1, pointerPress = target,
+				position = target.transform.position, pointerId = -1,
 			};
 			ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
 			ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);

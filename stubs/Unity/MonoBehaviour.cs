@@ -22,15 +22,7 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine);
 		}
 
-		public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(routine); }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine co in Coroutines.all.ToArray())
-				if (ReferenceEquals(co.owner, this) && ReferenceEquals(co.routine, routine)) Coroutines.Stop(co);
-		}
 		public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }
@@ -57,20 +49,6 @@ namespace UnityEngine
 		readonly Func<bool> predicate;
 		public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
 		public override bool keepWaiting => !predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-		public override bool keepWaiting => predicate();
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly double until;
-		public WaitForSecondsRealtime(float time) => until = Time.clock + time;
-		public override bool keepWaiting => Time.clock < until - 1e-6;
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -142,8 +120,6 @@ namespace UnityEngine
 				else Step(w);
 			}
 		}
-
-		internal static void Stop(Coroutine co) { if (!co.done) End(co, true); }
 
 		internal static void StopAll(MonoBehaviour owner)
 		{

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using UnityEngine.SceneManagement;
 #pragma warning disable SYSLIB0050 // reads [Serializable]/[NonSerialized] as Unity's serialiser does
 
 namespace UnityEngine
@@ -17,7 +16,6 @@ namespace UnityEngine
 		[NonSerialized] string objectName = "";
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() => id;
 
 		public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
@@ -31,19 +29,12 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y) => !(x == y);
 		public static implicit operator bool(Object exists) => exists != null;
 
-		// Destroys the object at the end of the frame (or after t seconds).
-		public static void Destroy(Object obj) => Destroy(obj, 0f);
-		public static void Destroy(Object obj, float t)
+		// Destroys the object at the end of the frame.
+		public static void Destroy(Object obj)
 		{
 			if (obj == null) return;
-			if (t > 0)
-			{
-				double at = Time.clock + t;
-				World.tickers.Add(() => { if (Time.clock < at - 1e-6) return true; Destroy(obj); return false; });
-			}
-			else if (!World.toDestroy.Contains(obj)) World.toDestroy.Add(obj);
+			if (!World.toDestroy.Contains(obj)) World.toDestroy.Add(obj);
 		}
-		public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -65,23 +56,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			var found = new List<T>();
-			foreach (GameObject go in World.objects.ToArray())
-			{
-				if (go.destroyed || !go.activeInHierarchy) continue;
-				if (go is T g) found.Add(g);
-				foreach (Component c in go.components) if (c is T t) found.Add(t);
-			}
-			return found.ToArray();
-		}
-
-		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent); }
-		public static Object Instantiate(Object original) => Clone(original, null);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent);
 
 		// Instantiate: a deep copy of the object tree. Components are created by type and get the
 		// fields Unity would serialise; references into the copied tree point at the copies.
@@ -113,7 +88,7 @@ namespace UnityEngine
 
 		static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
 		{
-			var go = new GameObject(source.name) { active = source.active, tag = source.tag, layer = source.layer };
+			var go = new GameObject(source.name) { active = source.active };
 			map[source] = go;
 			map[source.transform] = go.transform;
 			foreach (Component c in source.components)
@@ -199,7 +174,6 @@ namespace UnityEngine
 		internal bool active = true, ddol;
 		readonly Transform ownTransform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -207,19 +181,11 @@ namespace UnityEngine
 			Attach(ownTransform);
 			World.objects.Add(this);
 		}
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		public Transform transform => ownTransform;
 		public GameObject gameObject => this;
-		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && !destroyed && (ownTransform._parent == null || ownTransform._parent.go.activeInHierarchy);
-		public Scene scene => SceneManager.SceneOf(this);
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public void SetActive(bool value)
 		{
@@ -231,16 +197,15 @@ namespace UnityEngine
 			else World.Deactivate(this);
 		}
 
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(Type componentType)
+		public T AddComponent<T>() where T : Component
 		{
-			if (typeof(Transform).IsAssignableFrom(componentType)) return ownTransform;
-			if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
+			if (typeof(Transform).IsAssignableFrom(typeof(T))) return (T)(Component)ownTransform;
+			if (typeof(T).IsAbstract)
 			{
-				Debug.LogError("AddComponent: cannot add " + componentType + " to " + name);
+				Debug.LogError("AddComponent: cannot add " + typeof(T) + " to " + name);
 				return null;
 			}
-			var c = (Component)Activator.CreateInstance(componentType, true);
+			var c = (T)Activator.CreateInstance(typeof(T), true);
 			Attach(c);
 			World.Added(c);
 			return c;
@@ -258,12 +223,6 @@ namespace UnityEngine
 			foreach (Component c in components) if (c is T t) return t;
 			return default(T);
 		}
-		public Component GetComponent(Type type)
-		{
-			foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>()
 		{
 			var found = new List<T>();
@@ -284,12 +243,6 @@ namespace UnityEngine
 			var found = new List<T>();
 			Collect(this, found, includeInactive, false);
 			return found.ToArray();
-		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = ownTransform; t != null; t = t._parent)
-				if (t.go.activeInHierarchy) { T c = t.go.GetComponent<T>(); if (c != null) return c; }
-			return default(T);
 		}
 
 		static bool Collect<T>(GameObject go, List<T> found, bool includeInactive, bool first)
@@ -318,18 +271,11 @@ namespace UnityEngine
 		public GameObject gameObject => go;
 		public Transform transform => go?.transform;
 		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string tag) => go.tag == tag;
 
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type type) => go.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component

@@ -9,18 +9,13 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static double clock, levelLoad;
+		internal static double clock;
 
 		public static float time => (float)clock;
 		public static float deltaTime => Host.FrameSeconds;
-		public static float fixedDeltaTime => Host.FrameSeconds;
-		public static float unscaledTime => (float)clock;
-		public static float unscaledDeltaTime => Host.FrameSeconds;
-		public static float realtimeSinceStartup => (float)clock;
-		public static float timeSinceLevelLoad => (float)(clock - levelLoad);
 		public static int frameCount { get; internal set; }
 
-		internal static void Reset() { clock = levelLoad = 0; frameCount = 0; }
+		internal static void Reset() { clock = 0; frameCount = 0; }
 	}
 
 	public enum KeyCode
@@ -35,16 +30,12 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
 	public struct Touch
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	// Input fed by Host: what the host sends is seen from the next frame; edges last one frame.
@@ -53,25 +44,18 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>();
 		static Vector3 mouse, nextMouse;
-		static Touch[] touchList = new Touch[0], nextTouches;
+		static Touch[] touchList = new Touch[0];
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-		public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
-		public static bool anyKey => held.Count > 0;
-		public static bool anyKeyDown => down.Count > 0;
 		public static Vector3 mousePosition => mouse;
 		public static Touch[] touches => (Touch[])touchList.Clone();
-		public static int touchCount => touchList.Length;
-		public static Touch GetTouch(int index) => touchList[index];
 
 		internal static void Press(KeyCode key) => nextDown.Add(key);
 		internal static void Release(KeyCode key) => nextUp.Add(key);
 		internal static void MoveMouse(Vector3 position) => nextMouse = position;
-		internal static void SetTouches(Touch[] t) => nextTouches = t;
 
 		internal static void BeginFrame()
 		{
@@ -82,7 +66,6 @@ namespace UnityEngine
 			nextDown.Clear();
 			nextUp.Clear();
 			mouse = nextMouse;
-			if (nextTouches != null) { touchList = nextTouches; nextTouches = null; }
 		}
 
 		internal static void EndFrame() { down.Clear(); up.Clear(); }
@@ -92,17 +75,14 @@ namespace UnityEngine
 			held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear();
 			mouse = nextMouse = Vector3.zero;
 			touchList = new Touch[0];
-			nextTouches = null;
 		}
 	}
 
 	public enum RuntimePlatform
 	{
 		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
+		LinuxPlayer = 13,
 	}
-
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
@@ -115,10 +95,6 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static RuntimePlatform platform { get; set; } =
 			OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-		public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-		public static string version { get; set; } = "1.0";
-		public static string unityVersion => "2019.4.40f1";
-		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		// Stand-in: the last URL given to OpenURL, and whether Quit was called.
 		public static string lastOpenedUrl { get; set; }
@@ -152,15 +128,10 @@ namespace UnityEngine
 		public static bool isDebugBuild { get; set; }
 
 		public static void Log(object message) => Write(LogType.Log, message);
-		public static void Log(object message, Object context) => Write(LogType.Log, message);
-		public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 		public static void LogWarning(object message) => Write(LogType.Warning, message);
-		public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
 		public static void LogError(object message) => Write(LogType.Error, message);
-		public static void LogError(object message, Object context) => Write(LogType.Error, message);
 		public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-		public static void LogException(Exception exception) => LogException(exception, null);
-		public static void LogException(Exception exception, Object context)
+		public static void LogException(Exception exception)
 		{
 			Emit(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 		}
@@ -207,17 +178,8 @@ namespace UnityEngine
 		static string Get(string key, string type) => Prefs.TryGetValue(key, out string v) && v.StartsWith(type) ? v.Substring(type.Length) : null;
 		static void Set(string key, string value) { Prefs[key] = value; Save(); }
 
-		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) => int.TryParse(Get(key, "i:"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
-		public static float GetFloat(string key) => GetFloat(key, 0f);
-		public static float GetFloat(string key, float defaultValue) => float.TryParse(Get(key, "f:"), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
-		public static string GetString(string key) => GetString(key, "");
-		public static string GetString(string key, string defaultValue) => Get(key, "s:") ?? defaultValue;
 		public static void SetInt(string key, int value) => Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture));
-		public static void SetFloat(string key, float value) => Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture));
-		public static void SetString(string key, string value) => Set(key, "s:" + value);
-		public static bool HasKey(string key) => Prefs.ContainsKey(key);
-		public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
 
 		public static void Save()
 		{
@@ -240,15 +202,13 @@ namespace UnityEngine
 
 		public static string rootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path) => Load(path, typeof(Object));
-		public static Object Load(string path, Type systemTypeInstance)
+		public static T Load<T>(string path) where T : Object
 		{
-			if (path == null || !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
+			if (path == null || !typeof(T).IsAssignableFrom(typeof(TextAsset))) return null;
 			foreach (string extension in extensions)
 			{
 				string file = Path.Combine(rootPath, path + extension);
-				if (File.Exists(file)) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+				if (File.Exists(file)) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) } as T;
 			}
 			return null;
 		}
@@ -261,17 +221,11 @@ namespace UnityEngine
 		public static int height { get; set; } = 1080;
 	}
 
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
-
 	public static class SystemInfo
 	{
 		public static int systemMemorySize { get; set; } = 8192;
 		public static int processorFrequency { get; set; } = 2400;
-		public static int processorCount { get; set; } = 4;
 		public static string operatingSystem { get; set; } = "Linux 6.1";
 		public static string deviceModel { get; set; } = "PC";
-		public static string deviceName { get; set; } = "stand-in";
-		public static string deviceUniqueIdentifier { get; set; } = "0123456789abcdef0123456789abcdef";
-		public static DeviceType deviceType { get; set; } = DeviceType.Desktop;
 	}
 }

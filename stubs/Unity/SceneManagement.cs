@@ -8,22 +8,17 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; private set; }
-		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
 
 		internal void Complete()
 		{
 			isDone = true;
-			completed?.Invoke(this);
 		}
 	}
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene : IEquatable<Scene>
 	{
@@ -37,8 +32,6 @@ namespace UnityEngine.SceneManagement
 		public string name => sceneName;
 		public bool IsValid() => sceneHandle != 0;
 		public bool isLoaded => sceneHandle == DontDestroyOnLoadHandle || (sceneHandle != 0 && sceneHandle == SceneManager.active.sceneHandle && SceneManager.activeLoaded);
-		public int buildIndex => SceneManager.registered.IndexOf(sceneName);
-		public int rootCount => GetRootGameObjects().Length;
 
 		// The root objects of the scene, inactive ones included, in creation order.
 		public GameObject[] GetRootGameObjects()
@@ -49,7 +42,6 @@ namespace UnityEngine.SceneManagement
 					if (!go.destroyed && go.transform._parent == null && SceneManager.SceneOf(go).sceneHandle == sceneHandle) roots.Add(go);
 			return roots.ToArray();
 		}
-		public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
 		internal static Scene DontDestroyOnLoad => new Scene(DontDestroyOnLoadHandle, "DontDestroyOnLoad");
 
@@ -64,27 +56,21 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		internal static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		internal static readonly List<string> registered = new List<string>();
 		static readonly Queue<KeyValuePair<string, AsyncOperation>> pending = new Queue<KeyValuePair<string, AsyncOperation>>();
 		static int nextHandle = 1;
 		internal static Scene active = new Scene(nextHandle++, "");
 		internal static bool activeLoaded = true;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static event UnityAction<Scene> sceneUnloaded;
 
-		public static int sceneCount => 1;
 		public static Scene GetActiveScene() => active;
-		public static Scene GetSceneAt(int index) => active;
 		public static Scene GetSceneByName(string name) => active.name == name ? active : default(Scene);
 
 		// Loads at once: the old scene's objects (not DontDestroyOnLoad) go, the builder runs, then Awake/OnEnable.
-		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { if (Known(sceneName)) Load(sceneName); }
+		public static void LoadScene(string sceneName) { if (Known(sceneName)) Load(sceneName); }
 
 		// Loads at the start of the next frame.
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
 			if (!Known(sceneName)) return null;
 			var op = new AsyncOperation();
@@ -103,7 +89,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Register(string name, Action build)
 		{
-			if (!builders.ContainsKey(name)) registered.Add(name);
 			builders[name] = build;
 		}
 
@@ -117,14 +102,11 @@ namespace UnityEngine.SceneManagement
 
 		static void Load(string name)
 		{
-			Scene old = active;
 			foreach (GameObject go in World.objects.ToArray())
 				if (!go.destroyed && go.transform._parent == null && !go.ddol) World.DestroyNow(go);
-			Raise(sceneUnloaded, h => h(old));
 
 			active = new Scene(nextHandle++, name);
 			activeLoaded = false;
-			Time.levelLoad = Time.clock;
 			var created = new List<MonoBehaviour>();
 			World.deferred = created;
 			try { builders[name](); }
@@ -153,7 +135,6 @@ namespace UnityEngine.SceneManagement
 		{
 			pending.Clear();
 			sceneLoaded = null;
-			sceneUnloaded = null;
 			active = new Scene(nextHandle++, "");
 			activeLoaded = true;
 		}

@@ -13,21 +13,14 @@ namespace TMPro
 
 		public virtual string text { get { return shown; } set { shown = value ?? ""; } }
 		public bool isRightToLeftText { get; set; }
-		public float fontSize { get; set; } = 36f;
-		public bool richText { get; set; } = true;
-		public bool enableWordWrapping { get; set; } = true;
-		public void SetText(string sourceText) => text = sourceText;
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }
-
-	public class TextMeshPro : TMP_Text { }
 
 	public class TMP_InputField : Selectable
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
-		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		[Serializable] public class SelectionEvent : UnityEvent<string> { }
 
 		TMP_Text label;
@@ -41,24 +34,19 @@ namespace TMPro
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); } }
 		public OnValidateInput onValidateInput { get; set; }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SelectionEvent onSelect { get; set; } = new SelectionEvent();
 		public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 		public bool isFocused => focused;
 
 		// Cut to characterLimit; shown in textComponent; the placeholder is enabled while empty.
-		public string text { get { return m_Text; } set { SetText(value, true); } }
-		public void SetTextWithoutNotify(string input) => SetText(input, false);
+		public string text { get { return m_Text; } set { SetText(value); } }
 
-		void SetText(string value, bool notify)
+		void SetText(string value)
 		{
 			value = value ?? "";
 			if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
-			bool changed = value != m_Text;
 			m_Text = value;
 			UpdateLabel();
-			if (changed && notify) onValueChanged.Invoke(value);
 		}
 
 		void UpdateLabel()
@@ -110,10 +98,10 @@ namespace TMPro
 			focused = true;
 			foreach (char typed in s ?? "")
 			{
-				if (typed == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1), true); continue; }
+				if (typed == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1)); continue; }
 				if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) break;
 				char c = onValidateInput != null ? onValidateInput(m_Text, m_Text.Length, typed) : typed;
-				if (c != '\0') SetText(m_Text + c, true);
+				if (c != '\0') SetText(m_Text + c);
 			}
 			onEndEdit.Invoke(m_Text);
 		}

@@ -56,36 +56,6 @@ namespace UnityEngine
 			go.ddol = false;
 		}
 
-		public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
-		public void SetSiblingIndex(int index)
-		{
-			if (_parent == null) return;
-			_parent.children.Remove(this);
-			_parent.children.Insert(Math.Max(0, Math.Min(index, _parent.children.Count)), this);
-		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-		// A child by name, or by a path such as "a/b".
-		public Transform Find(string n)
-		{
-			Transform t = this;
-			foreach (string part in n.Split('/'))
-			{
-				Transform next = null;
-				foreach (Transform c in t.children) if (c.name == part) { next = c; break; }
-				if (next == null) return null;
-				t = next;
-			}
-			return t;
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t._parent) if (ReferenceEquals(t, p)) return true;
-			return false;
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			for (int i = 0; i < children.Count; i++) yield return children[i];
@@ -95,11 +65,7 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
 		// Bottom-left, top-left, top-right, bottom-right, from position, sizeDelta, pivot and lossyScale.
 		public void GetWorldCorners(Vector3[] fourCornersArray)

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	// Listeners are kept in a list; Instantiate copies them as if set in the inspector.
 	public abstract class UnityEventBase
@@ -17,10 +16,7 @@ namespace UnityEngine.Events
 		List<Delegate> calls = new List<Delegate>();
 
 		protected void AddCall(Delegate call) => calls.Add(call);
-		protected void RemoveCall(Delegate call) => calls.Remove(call);
 		protected Delegate[] Calls() => calls.ToArray();
-		public void RemoveAllListeners() => calls.Clear();
-		public int GetPersistentEventCount() => 0;
 
 		internal UnityEventBase Clone()
 		{
@@ -34,7 +30,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) => AddCall(call);
-		public void RemoveListener(UnityAction call) => RemoveCall(call);
 		public void Invoke() { foreach (Delegate d in Calls()) ((UnityAction)d)(); }
 	}
 
@@ -42,16 +37,7 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
 		public void Invoke(T0 arg0) { foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-		public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Calls()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
 	}
 }
 
@@ -67,41 +53,20 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		readonly EventSystem eventSystem;
-		public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-		public bool used { get; private set; }
-		public void Use() => used = true;
-		public GameObject selectedObject
-		{
-			get { return eventSystem?.currentSelectedGameObject; }
-			set { eventSystem?.SetSelectedGameObject(value, this); }
-		}
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public Vector2 scrollDelta { get; set; }
 		public int pointerId { get; set; } = -1;
-		public int clickCount { get; set; }
-		public InputButton button { get; set; }
-		public GameObject pointerPress { get; set; }
 	}
 
 	public struct RaycastResult
 	{
-		public GameObject gameObject;
-		public BaseRaycaster module;
-		public float distance, index;
-		public int depth;
-		public Vector2 screenPosition;
-		public bool isValid => module != null && gameObject != null;
 	}
 
 	// Sends an event to the handlers on the target object's active and enabled components; handler exceptions are logged.
@@ -112,7 +77,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IPointerDownHandler> pointerDownHandler => (h, e) => h.OnPointerDown((PointerEventData)e);
 		public static EventFunction<IPointerUpHandler> pointerUpHandler => (h, e) => h.OnPointerUp((PointerEventData)e);
 		public static EventFunction<IPointerClickHandler> pointerClickHandler => (h, e) => h.OnPointerClick((PointerEventData)e);
-		public static EventFunction<IScrollHandler> scrollHandler => (h, e) => h.OnScroll((PointerEventData)e);
 		public static EventFunction<ISelectHandler> selectHandler => (h, e) => h.OnSelect(e);
 		public static EventFunction<IDeselectHandler> deselectHandler => (h, e) => h.OnDeselect(e);
 
@@ -149,7 +113,6 @@ namespace UnityEngine.EventSystems
 		// Set by an EventSystem when it is enabled (hosts create one); settable.
 		public static EventSystem current { get; set; }
 
-		public GameObject currentSelectedGameObject => selected;
 		public bool alreadySelecting => selecting;
 
 		void OnEnable() => current = this;
@@ -171,12 +134,6 @@ namespace UnityEngine.EventSystems
 			}
 			finally { selecting = false; }
 		}
-
-		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-		{
-			raycastResults.Clear();
-			foreach (BaseRaycaster r in FindObjectsOfType<BaseRaycaster>()) if (r.IsActive()) r.Raycast(eventData, raycastResults);
-		}
 	}
 }
 
@@ -189,7 +146,6 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		public virtual Material material { get; set; }
 		public CanvasRenderer canvasRenderer => renderer;
 		public RectTransform rectTransform => transform as RectTransform;
 
@@ -226,9 +182,6 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
 	{
 		public bool interactable { get; set; } = true;
-		public Graphic targetGraphic { get; set; }
-		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
-		protected bool isPointerDown { get; private set; }
 
 		// Interactable, and no enabled CanvasGroup above (up to one ignoring its parents) says otherwise.
 		public virtual bool IsInteractable()
@@ -257,10 +210,9 @@ namespace UnityEngine.UI
 		public virtual void OnPointerDown(PointerEventData eventData)
 		{
 			if (IsActive() && IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-			isPointerDown = true;
 		}
 
-		public virtual void OnPointerUp(PointerEventData eventData) => isPointerDown = false;
+		public virtual void OnPointerUp(PointerEventData eventData) { }
 		public virtual void OnSelect(BaseEventData eventData) { }
 		public virtual void OnDeselect(BaseEventData eventData) { }
 	}
@@ -285,7 +237,7 @@ namespace UnityEngine.UI
 			{
 				Graphic g = graphics[i];
 				if (!g.enabled || !g.raycastTarget) continue;
-				resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = i, index = resultAppendList.Count, screenPosition = eventData.position });
+				resultAppendList.Add(new RaycastResult());
 			}
 		}
 	}

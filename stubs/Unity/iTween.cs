@@ -5,19 +5,13 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-	public enum EaseType
-	{
-		easeInQuad, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInQuart, easeOutQuart, easeInOutQuart,
-		easeInQuint, easeOutQuint, easeInOutQuint, easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo,
-		easeInCirc, easeOutCirc, easeInOutCirc, linear, spring, easeInBounce, easeOutBounce, easeInOutBounce, easeInBack, easeOutBack,
-		easeInOutBack, easeInElastic, easeOutElastic, easeInOutElastic, punch
-	}
+	public enum EaseType { easeOutExpo, linear }
 
-	public enum LoopType { none, loop, pingPong }
+	public enum LoopType { none, loop }
 
 	[NonSerialized] Vector3[] points;
 	[NonSerialized] float[] lengths;
-	[NonSerialized] bool local, moveToPath, reverse;
+	[NonSerialized] bool local, moveToPath;
 	[NonSerialized] float duration, delay, elapsed;
 	[NonSerialized] EaseType ease;
 	[NonSerialized] LoopType loop;
@@ -29,11 +23,9 @@ public class iTween : MonoBehaviour
 		return table;
 	}
 
-	public static void MoveTo(GameObject target, Vector3 position, float time) => MoveTo(target, Hash("position", position, "time", time));
-
 	// Moves target along "path" (Vector3[] or Transform[]) or to "position" over "time" seconds (default 1), after
 	// "delay"; "islocal", "easetype" (default easeOutExpo), "looptype", "movetopath" (default true: start from where it is).
-	// Supports linear, quad, cubic, sine and expo easing; the others run as linear.
+	// Supports linear and easeOutExpo easing.
 	public static void MoveTo(GameObject target, Hashtable args)
 	{
 		var a = new Hashtable();
@@ -65,7 +57,6 @@ public class iTween : MonoBehaviour
 	}
 
 	public static void DrawPath(Vector3[] path) { }
-	public static void DrawPath(Vector3[] path, Color color) { }
 
 	void Update()
 	{
@@ -77,7 +68,6 @@ public class iTween : MonoBehaviour
 		{
 			if (loop == LoopType.none) { Place(1f); Destroy(this); return; }
 			elapsed = duration > 0 ? elapsed % duration : 0;
-			if (loop == LoopType.pingPong) reverse = !reverse;
 		}
 		Place(Ease(duration > 0 ? elapsed / duration : 1f));
 	}
@@ -98,7 +88,6 @@ public class iTween : MonoBehaviour
 
 	void Place(float t)
 	{
-		if (reverse) t = 1f - t;
 		float total = lengths[lengths.Length - 1], at = Mathf.Clamp01(t) * total;
 		Vector3 p = points[points.Length - 1];
 		for (int i = 1; i < points.Length; i++)
@@ -117,15 +106,6 @@ public class iTween : MonoBehaviour
 	{
 		switch (ease)
 		{
-			case EaseType.easeInQuad: return t * t;
-			case EaseType.easeOutQuad: return t * (2 - t);
-			case EaseType.easeInOutQuad: return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
-			case EaseType.easeInCubic: return t * t * t;
-			case EaseType.easeOutCubic: t -= 1; return t * t * t + 1;
-			case EaseType.easeInSine: return 1 - Mathf.Cos(t * Mathf.PI / 2);
-			case EaseType.easeOutSine: return Mathf.Sin(t * Mathf.PI / 2);
-			case EaseType.easeInOutSine: return -0.5f * (Mathf.Cos(Mathf.PI * t) - 1);
-			case EaseType.easeInExpo: return t <= 0 ? 0 : Mathf.Pow(2, 10 * (t - 1));
 			case EaseType.easeOutExpo: return t >= 1 ? 1 : 1 - Mathf.Pow(2, -10 * t);
 			default: return t;
 		}
