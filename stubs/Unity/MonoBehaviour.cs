@@ -9,6 +9,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool awoken, enableCalled, started, deferred;
+		[NonSerialized] internal int running; // at least the number of its coroutines in Coroutines.all
 
 		// Runs the routine at once up to its first yield; null (and an error) on an inactive object.
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -55,7 +56,7 @@ namespace UnityEngine
 	{
 		internal IEnumerator routine;
 		internal MonoBehaviour owner;
-		internal bool done;
+		internal bool done, waited; // waited: some coroutine has waited on this one
 		internal int kind, frame;
 		internal long tick;
 		internal double until;
@@ -74,6 +75,7 @@ namespace UnityEngine
 		{
 			var co = new Coroutine { routine = routine, owner = owner };
 			all.Add(co);
+			owner.running++;
 			Step(co);
 			return co;
 		}
@@ -99,12 +101,12 @@ namespace UnityEngine
 			else if (y is WaitForEndOfFrame) co.kind = EndOfFrame;
 			else if (y is CustomYieldInstruction) co.kind = Custom;
 			else if (y is AsyncOperation) co.kind = Async;
-			else if (y is Coroutine c) { if (!c.done) co.kind = Child; }
+			else if (y is Coroutine c) { if (!c.done) { co.kind = Child; c.waited = true; } }
 			else if (y is IEnumerator e)
 			{
 				// A nested routine runs as a child coroutine; the parent resumes when it ends.
 				Coroutine child = Start(co.owner, e);
-				if (!co.done && !child.done) { co.kind = Child; co.on = child; }
+				if (!co.done && !child.done) { co.kind = Child; co.on = child; child.waited = true; }
 			}
 		}
 
@@ -112,7 +114,8 @@ namespace UnityEngine
 		static void End(Coroutine co, bool stopped)
 		{
 			co.done = true;
-			all.Remove(co);
+			if (all.Remove(co)) co.owner.running--;
+			if (!co.waited) return; // nobody can wait on it now that it is done
 			foreach (Coroutine w in all.ToArray())
 			{
 				if (w.done || w.kind != Child || !ReferenceEquals(w.on, co)) continue;
@@ -123,6 +126,7 @@ namespace UnityEngine
 
 		internal static void StopAll(MonoBehaviour owner)
 		{
+			if (owner.running == 0) return;
 			foreach (Coroutine co in all.ToArray())
 				if (!co.done && ReferenceEquals(co.owner, owner)) End(co, true);
 		}
@@ -164,6 +168,7 @@ namespace UnityEngine
 
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		internal static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>(); // behaviours not yet started, in the same order
 		internal static readonly List<Object> toDestroy = new List<Object>();
 		internal static readonly List<Func<bool>> tickers = new List<Func<bool>>();
 		internal static List<MonoBehaviour> deferred; // set while a scene builder runs
@@ -178,11 +183,10 @@ namespace UnityEngine
 			return methods[type] = found;
 		}
 
-		internal static bool Has(MonoBehaviour mb, int method) => Methods(mb.GetType())[method] != null;
+		internal static object Call(MonoBehaviour mb, int method) => Invoke(mb, Methods(mb.GetType())[method]);
 
-		internal static object Call(MonoBehaviour mb, int method)
+		static object Invoke(MonoBehaviour mb, MethodInfo m)
 		{
-			MethodInfo m = Methods(mb.GetType())[method];
 			if (m == null) return null;
 			try { return m.Invoke(mb, null); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
@@ -225,8 +229,8 @@ namespace UnityEngine
 		internal static void EnabledChanged(MonoBehaviour mb)
 		{
 			if (mb.deferred || !mb.awoken || mb.destroyed || !mb.go.activeInHierarchy) return;
-			if (mb.enabled && !mb.enableCalled) { mb.enableCalled = true; Call(mb, OnEnable); }
-			else if (!mb.enabled && mb.enableCalled) { mb.enableCalled = false; Call(mb, OnDisable); }
+			if (mb.enabled) Wake(mb);
+			else if (mb.enableCalled) { mb.enableCalled = false; Call(mb, OnDisable); }
 		}
 
 		internal static void DestroyNow(Object obj)
@@ -240,6 +244,7 @@ namespace UnityEngine
 				go.transform.Link(null);
 				objects.RemoveAll(o => o.destroyed);
 				behaviours.RemoveAll(b => b.destroyed);
+				unstarted.RemoveAll(b => b.destroyed);
 			}
 			else if (obj is Transform) Debug.LogError("Destroying the transform component is not allowed.");
 			else if (obj is Component c)
@@ -249,6 +254,7 @@ namespace UnityEngine
 					Sleep(mb);
 					if (mb.awoken) Call(mb, OnDestroy);
 					behaviours.Remove(mb);
+					unstarted.Remove(mb);
 				}
 				c.go?.components.Remove(c);
 				c.destroyed = true;
@@ -289,27 +295,40 @@ namespace UnityEngine
 		// Start, before the first Update, for awoken and enabled behaviours on active objects.
 		internal static void StartNew()
 		{
-			foreach (MonoBehaviour mb in behaviours.ToArray())
+			if (unstarted.Count == 0) return;
+			foreach (MonoBehaviour mb in unstarted.ToArray())
 			{
-				if (mb.started || !mb.awoken || mb.destroyed || !mb.enabled || !mb.go.activeInHierarchy) continue;
+				if (mb.started || !mb.awoken || mb.destroyed || !mb.isActiveAndEnabled) continue;
 				mb.started = true;
 				if (Call(mb, Start) is IEnumerator routine) mb.StartCoroutine(routine);
 			}
+			unstarted.RemoveAll(b => b.started);
 		}
 
 		internal static void Each(int method)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.started && !mb.destroyed && mb.enabled && Has(mb, method) && mb.go.activeInHierarchy) Call(mb, method);
+			{
+				if (!mb.started || mb.destroyed || !mb.isActiveAndEnabled) continue;
+				MethodInfo m = Methods(mb.GetType())[method];
+				if (m != null) Invoke(mb, m);
+			}
+		}
+
+		// Destroys the live root objects (keepDdol: but the DontDestroyOnLoad ones).
+		internal static void DestroyRoots(bool keepDdol)
+		{
+			foreach (GameObject go in objects.ToArray())
+				if (!go.destroyed && go.transform._parent == null && !(keepDdol && go.ddol)) DestroyNow(go);
 		}
 
 		internal static void Clear()
 		{
 			deferred = null;
-			foreach (GameObject go in objects.ToArray())
-				if (!go.destroyed && go.transform._parent == null) DestroyNow(go);
+			DestroyRoots(false);
 			objects.Clear();
 			behaviours.Clear();
+			unstarted.Clear();
 			toDestroy.Clear();
 			tickers.Clear();
 			Coroutines.all.Clear();

@@ -50,7 +50,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in World.objects.ToArray())
 			{
-				if (go.destroyed || !go.activeInHierarchy) continue;
+				if (!go.activeInHierarchy) continue;
 				foreach (Component c in go.components) if (c is T t) return t;
 			}
 			return null;
@@ -64,24 +64,15 @@ namespace UnityEngine
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				var copy = (Object)original.MemberwiseClone();
-				copy.id = ++nextId;
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
 			var map = new Dictionary<Object, Object>();
 			GameObject root = CloneTree(source, map);
 			foreach (KeyValuePair<Object, Object> pair in map)
 				if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map, 0);
 			root.name = source.name + "(Clone)";
 			if (parent != null) root.transform.Link(parent);
-			var added = new List<MonoBehaviour>();
-			foreach (Object o in map.Values) if (o is MonoBehaviour mb) added.Add(mb);
 			if (World.deferred != null)
-				foreach (MonoBehaviour mb in added) { mb.deferred = true; World.deferred.Add(mb); }
-			else if (root.activeInHierarchy)
+				foreach (Object o in map.Values) { if (o is MonoBehaviour mb) World.Added(mb); }
+			else
 				World.Activate(root);
 			return map[original];
 		}
@@ -215,7 +206,7 @@ namespace UnityEngine
 		{
 			c.go = this;
 			components.Add(c);
-			if (c is MonoBehaviour mb) World.behaviours.Add(mb);
+			if (c is MonoBehaviour mb) { World.behaviours.Add(mb); World.unstarted.Add(mb); }
 		}
 
 		public T GetComponent<T>()
@@ -259,7 +250,7 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in World.objects)
-				if (!go.destroyed && go.name == name && go.activeInHierarchy) return go;
+				if (go.name == name && go.activeInHierarchy) return go;
 			return null;
 		}
 	}

@@ -44,14 +44,13 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>();
 		static Vector3 mouse, nextMouse;
-		static Touch[] touchList = new Touch[0];
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 		public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
 		public static Vector3 mousePosition => mouse;
-		public static Touch[] touches => (Touch[])touchList.Clone();
+		public static Touch[] touches => new Touch[0];
 
 		internal static void Press(KeyCode key) => nextDown.Add(key);
 		internal static void Release(KeyCode key) => nextUp.Add(key);
@@ -74,7 +73,6 @@ namespace UnityEngine
 		{
 			held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear();
 			mouse = nextMouse = Vector3.zero;
-			touchList = new Touch[0];
 		}
 	}
 

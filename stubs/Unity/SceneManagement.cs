@@ -39,7 +39,7 @@ namespace UnityEngine.SceneManagement
 			var roots = new List<GameObject>();
 			if (IsValid())
 				foreach (GameObject go in World.objects)
-					if (!go.destroyed && go.transform._parent == null && SceneManager.SceneOf(go).sceneHandle == sceneHandle) roots.Add(go);
+					if (!go.destroyed && go.transform._parent == null && (go.ddol ? DontDestroyOnLoadHandle : SceneManager.active.sceneHandle) == sceneHandle) roots.Add(go);
 			return roots.ToArray();
 		}
 
@@ -85,8 +85,6 @@ namespace UnityEngine.SceneManagement
 			return false;
 		}
 
-		internal static Scene SceneOf(GameObject go) => go.transform.root.go.ddol ? Scene.DontDestroyOnLoad : active;
-
 		internal static void Register(string name, Action build)
 		{
 			builders[name] = build;
@@ -102,8 +100,7 @@ namespace UnityEngine.SceneManagement
 
 		static void Load(string name)
 		{
-			foreach (GameObject go in World.objects.ToArray())
-				if (!go.destroyed && go.transform._parent == null && !go.ddol) World.DestroyNow(go);
+			World.DestroyRoots(true);
 
 			active = new Scene(nextHandle++, name);
 			activeLoaded = false;
@@ -118,15 +115,10 @@ namespace UnityEngine.SceneManagement
 			foreach (MonoBehaviour mb in created) World.Wake(mb);
 			activeLoaded = true;
 			Scene loaded = active;
-			Raise(sceneLoaded, h => h(loaded, LoadSceneMode.Single));
-		}
-
-		static void Raise<T>(T handlers, Action<T> call) where T : Delegate
-		{
-			if (handlers == null) return;
-			foreach (Delegate d in handlers.GetInvocationList())
+			if (sceneLoaded == null) return;
+			foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
 			{
-				try { call((T)d); }
+				try { handler(loaded, LoadSceneMode.Single); }
 				catch (Exception e) { Debug.LogException(e); }
 			}
 		}

@@ -183,21 +183,13 @@ namespace UnityEngine.UI
 	{
 		public bool interactable { get; set; } = true;
 
-		// Interactable, and no enabled CanvasGroup above (up to one ignoring its parents) says otherwise.
+		// Interactable, and no enabled CanvasGroup above says otherwise.
 		public virtual bool IsInteractable()
 		{
 			if (!interactable) return false;
 			for (Transform t = transform; t != null; t = t.parent)
-			{
-				bool stop = false;
 				foreach (Component c in t.gameObject.components)
-					if (c is CanvasGroup g && g.enabled)
-					{
-						if (!g.interactable) return false;
-						stop |= g.ignoreParentGroups;
-					}
-				if (stop) break;
-			}
+					if (c is CanvasGroup g && g.enabled && !g.interactable) return false;
 			return true;
 		}
 

@@ -97,7 +97,6 @@ public class iTween : MonoBehaviour
 				p = Vector3.Lerp(points[i - 1], points[i], span > 0 ? (at - lengths[i - 1]) / span : 1f);
 				break;
 			}
-		if (points.Length == 1) p = points[0];
 		if (local) transform.localPosition = p;
 		else transform.position = p;
 	}
