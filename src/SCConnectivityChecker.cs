@@ -1,4 +1,5 @@
 using System.Collections;
+using GameCommon;
 using GameMetricsApi;
 using UnityEngine;
 
@@ -6,30 +7,11 @@ using UnityEngine;
 /// Once a request got no reply, pings the metrics server every few seconds until it answers, and
 /// logs when the connection was lost and when it came back.
 /// </summary>
-public class SCConnectivityChecker : MonoBehaviour
+public class SCConnectivityChecker : PersistentSingleton<SCConnectivityChecker>
 {
 	public float checkIntervalSeconds = 5f;
 
-	private static SCConnectivityChecker _instance;
 	private bool checking = false;
-
-	/// <summary>
-	/// Made on first use on an object kept across scenes, and made again if that object was
-	/// destroyed (a destroyed component compares equal to null).
-	/// </summary>
-	public static SCConnectivityChecker instance
-	{
-		get
-		{
-			if (_instance == null)
-			{
-				var holder = new GameObject("SCConnectivityChecker");
-				DontDestroyOnLoad(holder);
-				_instance = holder.AddComponent<SCConnectivityChecker>();
-			}
-			return _instance;
-		}
-	}
 
 	/// <summary>
 	/// Does nothing while checks are already running.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ErrorReports;
+using GameCommon;
 using UnityEngine;
 
 /// <summary>
@@ -7,30 +8,11 @@ using UnityEngine;
 /// service, tagged with the game's version and environment and, once the player has logged in,
 /// with the player and session keys.
 /// </summary>
-public class SCErrorReporter : MonoBehaviour
+public class SCErrorReporter : PersistentSingleton<SCErrorReporter>
 {
-	private static SCErrorReporter _instance;
 	private string playerKey;
 	private string sessionKeys;
 	private bool sending = false;
-
-	/// <summary>
-	/// Made on first use on an object kept across scenes, and made again if that object was
-	/// destroyed (a destroyed component compares equal to null).
-	/// </summary>
-	public static SCErrorReporter instance
-	{
-		get
-		{
-			if (_instance == null)
-			{
-				var holder = new GameObject("SCErrorReporter");
-				DontDestroyOnLoad(holder);
-				_instance = holder.AddComponent<SCErrorReporter>();
-			}
-			return _instance;
-		}
-	}
 
 	public void Awake()
 	{

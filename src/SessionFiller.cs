@@ -1,4 +1,5 @@
 using System;
+using GameCommon;
 using GameMetricsApi;
 using LitJson;
 using UnityEngine;
@@ -21,10 +22,10 @@ public static class SessionFiller
 		info.sessionKey = sessionKey;
 
 		JsonData reply = response.serverResponse;
-		info.supportEmail = GetString(reply, "support_email");
-		info.surveyUrl = GetString(reply, "survey_url");
+		info.supportEmail = JsonUtils.GetStringProperty(reply, "support_email");
+		info.surveyUrl = JsonUtils.GetStringProperty(reply, "survey_url");
 
-		JsonData levels = Get(reply, "levels");
+		JsonData levels = JsonUtils.GetProperty(reply, "levels");
 		if (levels == null || !levels.IsArray)
 		{
 			foreach (string id in GlobalConsts.DEFAULT_PERSONALITY_LEVEL_ORDER)
@@ -36,7 +37,7 @@ public static class SessionFiller
 
 		for (int i = 0; i < levels.Count; i++)
 		{
-			string id = GetString(levels[i], "id");
+			string id = JsonUtils.GetStringProperty(levels[i], "id");
 			if (id == null || !GlobalConsts.PERSONALITY_LEVEL_ID_TO_SCENE.ContainsKey(id))
 			{
 				Debug.Log("Dropping unknown level: " + id);
@@ -44,7 +45,7 @@ public static class SessionFiller
 			}
 
 			LevelType type;
-			if (!Enum.TryParse(GetString(levels[i], "type"), true, out type))
+			if (!Enum.TryParse(JsonUtils.GetStringProperty(levels[i], "type"), true, out type))
 			{
 				type = LevelType.PERSONALITY;
 			}
@@ -52,26 +53,10 @@ public static class SessionFiller
 			{
 				id = id,
 				type = type,
-				completed = GetBool(levels[i], "completed"),
-				inProgress = GetBool(levels[i], "in_progress")
+				completed = JsonUtils.GetBoolProperty(levels[i], "completed"),
+				inProgress = JsonUtils.GetBoolProperty(levels[i], "in_progress")
 			});
 		}
 	}
 
-	private static JsonData Get(JsonData data, string key)
-	{
-		return data != null && data.IsObject && data.Keys.Contains(key) ? data[key] : null;
-	}
-
-	private static string GetString(JsonData data, string key)
-	{
-		JsonData value = Get(data, key);
-		return value != null && value.IsString ? (string)value : null;
-	}
-
-	private static bool GetBool(JsonData data, string key)
-	{
-		JsonData value = Get(data, key);
-		return value != null && value.IsBoolean && (bool)value;
-	}
 }

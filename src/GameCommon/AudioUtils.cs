@@ -20,17 +20,12 @@ public static class AudioUtils {
         return FadeLevel(null, 0, seconds);
     }
 
+    // The fade takes its number at its first step, as the start level is read then too.
     static IEnumerator FadeLevel(float? from, float to, float seconds) {
         int number = ++fadeNumber;
-        float start = from ?? fadeLevel;
-        foreach (var t in LerpUtils.LerpOverTime(seconds)) {
-            if (number != fadeNumber) {
-                yield break;
-            }
-            fadeLevel = Mathf.Lerp(start, to, t);
-            if (t < 1) {
-                yield return null;
-            }
+        var en = FadeUtils.Fade(() => from ?? fadeLevel, f => fadeLevel = f, to, seconds, () => number != fadeNumber);
+        while (en.MoveNext()) {
+            yield return en.Current;
         }
     }
 

@@ -22,8 +22,6 @@ public class BiDictionary<K, V> : IEnumerable<KeyValuePair<K, V>> {
         return forward.ContainsKey(key);
     }
 
-    public int Count { get { return forward.Count; } }
-
     /// <summary>A new map from values to keys.</summary>
     public BiDictionary<V, K> Inverse() {
         var inverse = new BiDictionary<V, K>();

@@ -23,9 +23,17 @@ public static class FadeUtils {
         }, alpha, seconds);
     }
 
-    static IEnumerator Fade(Func<float> get, Action<float> set, float target, float seconds) {
+    /// <summary>
+    /// Reads the start value at the first step, then sets one value a frame, ending on target.
+    /// Stops without setting anything more once cancelled (if given) returns true.
+    /// </summary>
+    internal static IEnumerator Fade(Func<float> get, Action<float> set, float target, float seconds,
+                                     Func<bool> cancelled = null) {
         float start = get();
         foreach (var t in LerpUtils.LerpOverTime(seconds)) {
+            if (cancelled != null && cancelled()) {
+                yield break;
+            }
             set(Mathf.Lerp(start, target, t));
             if (t < 1) {
                 yield return null;

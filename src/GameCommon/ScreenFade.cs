@@ -12,23 +12,46 @@ public class ScreenFade : MonoBehaviour {
     public float fadeInSeconds = 1;
     public float fadeOutSeconds = 1;
 
+    // Looked up on first use, and again while missing or destroyed (Unity null). Private, so
+    // copies made by Instantiate find their own.
+    CanvasGroup cachedGroup;
+    Graphic cachedGraphic;
+
+    CanvasGroup group {
+        get {
+            if (cachedGroup == null) {
+                cachedGroup = GetComponent<CanvasGroup>();
+            }
+            return cachedGroup;
+        }
+    }
+
+    Graphic graphic {
+        get {
+            if (cachedGraphic == null) {
+                cachedGraphic = GetComponent<Graphic>();
+            }
+            return cachedGraphic;
+        }
+    }
+
     public float alpha {
         get {
-            var group = GetComponent<CanvasGroup>();
+            var group = this.group;
             if (group != null) {
                 return group.alpha;
             }
-            var graphic = GetComponent<Graphic>();
+            var graphic = this.graphic;
             return graphic != null ? graphic.color.a : 0;
         }
         set {
-            var group = GetComponent<CanvasGroup>();
+            var group = this.group;
             if (group != null) {
                 group.alpha = value;
                 group.blocksRaycasts = value > 0;
             }
-            var graphic = GetComponent<Graphic>();
-            if (graphic != null && group == null) {
+            var graphic = group == null ? this.graphic : null;
+            if (graphic != null) {
                 var c = graphic.color;
                 c.a = value;
                 graphic.color = c;

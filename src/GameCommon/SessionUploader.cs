@@ -75,7 +75,6 @@ public class SessionUploader {
             return new string[0];
         // The names hold their save time, so name order is age order.
         return Directory.GetFiles(dataDirectory, SESSION_FILE_PATTERN)
-            .Where(f => f.EndsWith(".json", StringComparison.Ordinal))
             .OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
             .ToArray();
     }

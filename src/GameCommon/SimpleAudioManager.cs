@@ -58,14 +58,10 @@ public class SimpleAudioManager : MonoBehaviour {
 
     /// <summary>Moves a handle's fade from where it is to target over seconds.</summary>
     internal static IEnumerator FadeHandle(Handle handle, float target, float seconds) {
-        float start = handle.fade;
-        foreach (var t in LerpUtils.LerpOverTime(seconds)) {
-            handle.fade = Mathf.Lerp(start, target, t);
+        return FadeUtils.Fade(() => handle.fade, f => {
+            handle.fade = f;
             handle.Apply();
-            if (t < 1) {
-                yield return null;
-            }
-        }
+        }, target, seconds);
     }
 
     void Update() {

@@ -3,12 +3,23 @@ using UnityEngine;
 
 namespace GameCommon {
 /// <summary>
-/// Forwards text and colour to the TextMeshProUGUI on this object (looked up each time, so copies
-/// made by Instantiate find their own). Disabling the wrapper hides the text.
+/// Forwards text and colour to the TextMeshProUGUI on this object (looked up on first use and
+/// kept in a private field, which Instantiate does not copy, so copies find their own). Disabling
+/// the wrapper hides the text.
 /// </summary>
 public class TextWrapper : MonoBehaviour {
 
-    TextMeshProUGUI tmp { get { return GetComponent<TextMeshProUGUI>(); } }
+    TextMeshProUGUI cachedTmp;
+
+    // Looked up again while missing or destroyed (Unity null).
+    TextMeshProUGUI tmp {
+        get {
+            if (cachedTmp == null) {
+                cachedTmp = GetComponent<TextMeshProUGUI>();
+            }
+            return cachedTmp;
+        }
+    }
 
     public string text {
         get { var t = tmp; return t != null ? t.text : null; }

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using GameCommon;
 using LitJson;
 
 namespace GameMetricsApi {
@@ -233,8 +234,7 @@ class NetworkResponse : INetworkResponse {
     public int httpStatusCode { get { return status; } }
 
     public int? GetApiCode() {
-        JsonData code = body.ContainsKey("api_code") ? body["api_code"] : null;
-        return code != null && code.IsInt ? (int)code : (int?)null;
+        return JsonUtils.GetIntProperty(body, "api_code");
     }
 
     internal void Finish(int status, string text) {

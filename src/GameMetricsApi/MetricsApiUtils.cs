@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using GameCommon;
 using LitJson;
 using UnityEngine;
 
@@ -70,7 +71,7 @@ public static class MetricsApiUtils {
 
     // Null when the items are malformed.
     static AptitudeResponse.Item[] ParseItems(JsonData body) {
-        JsonData list = body.ContainsKey("items") ? body["items"] : null;
+        JsonData list = JsonUtils.GetProperty(body, "items");
         if (list == null)
             return new AptitudeResponse.Item[0];
         if (!list.IsArray)
@@ -78,9 +79,10 @@ public static class MetricsApiUtils {
         var items = new AptitudeResponse.Item[list.Count];
         for (int i = 0; i < list.Count; i++) {
             JsonData entry = list[i];
-            if (entry == null || !entry.IsObject || !entry.ContainsKey("id") || entry["id"] == null || !entry["id"].IsInt)
+            int? id = JsonUtils.GetIntProperty(entry, "id");
+            if (id == null)
                 return null;
-            items[i] = new AptitudeResponse.Item { id = (int)entry["id"], data = entry.ContainsKey("data") ? entry["data"] : null };
+            items[i] = new AptitudeResponse.Item { id = id.Value, data = JsonUtils.GetProperty(entry, "data") };
         }
         return items;
     }
