@@ -26,6 +26,8 @@ public class GameConsole
 	readonly List<KeyCode> keysDown = new List<KeyCode>();
 	Dictionary<string, string> shown = new Dictionary<string, string>();
 	Dictionary<string, string> lastFrame = new Dictionary<string, string>();
+	// Filled by Snapshot each frame, then swapped with lastFrame (no new dictionaries per frame).
+	Dictionary<string, string> now = new Dictionary<string, string>();
 	float holdUntil;
 	int sceneHandle;
 	volatile bool inputEnded;
@@ -80,27 +82,6 @@ public class GameConsole
 		}
 		keysDown.Clear();
 		Watch();
-	}
-
-	/// <summary>Frames until seconds of game time have passed.</summary>
-	public void Run(float seconds)
-	{
-		float end = Time.time + seconds;
-		while (Time.time < end && !finished)
-		{
-			Frame();
-		}
-	}
-
-	/// <summary>Runs the lines as a script (input ends after them), paced as in RunUntilFinished.</summary>
-	public void RunScript(IEnumerable<string> lines, double speed = 1)
-	{
-		foreach (var line in lines)
-		{
-			Enqueue(line);
-		}
-		EndInput();
-		RunUntilFinished(speed);
 	}
 
 	/// <summary>
@@ -266,15 +247,16 @@ public class GameConsole
 	/// </summary>
 	public void Watch()
 	{
-		var now = Snapshot();
+		Snapshot(now);
 		int scene = SceneManager.GetActiveScene().handle;
 		if (scene != sceneHandle)
 		{
 			// A scene (re)loaded: what the old one showed is gone with it.
 			sceneHandle = scene;
 			Print("scene" + now["scene"]);
-			shown = new Dictionary<string, string> { { "scene", now["scene"] } };
-			lastFrame = new Dictionary<string, string>();
+			shown.Clear();
+			shown["scene"] = now["scene"];
+			lastFrame.Clear();
 		}
 		foreach (var key in shown.Keys.Where(k => !now.ContainsKey(k) && !(Settles(k) && lastFrame.ContainsKey(k))).ToList())
 		{
@@ -295,7 +277,9 @@ public class GameConsole
 			shown[item.Key] = item.Value;
 			Print(item.Key + item.Value);
 		}
+		var previousFrame = lastFrame;
 		lastFrame = now;
+		now = previousFrame;
 	}
 
 	static bool Settles(string key)
@@ -303,10 +287,10 @@ public class GameConsole
 		return key.StartsWith("image ") || key == "indicator";
 	}
 
-	/// <summary>What is visible now: key (kind and object) to its shown value.</summary>
-	static Dictionary<string, string> Snapshot()
+	/// <summary>Fills items (cleared first) with what is visible now: key (kind and object) to its shown value.</summary>
+	static void Snapshot(Dictionary<string, string> items)
 	{
-		var items = new Dictionary<string, string>();
+		items.Clear();
 		items["scene"] = " " + SceneManager.GetActiveScene().name;
 		var brochures = new List<Button>();
 		BrochureIndicator indicator = null;
@@ -331,14 +315,16 @@ public class GameConsole
 				continue;
 			}
 			// Hidden by a transparent CanvasGroup above; spinner labels and indicator parts are summed up elsewhere.
-			bool skip = false, labelOfButton = false;
+			// An input field's own text is shown as the field; a button's label as the button.
+			var parent = go.transform.parent;
+			var parentField = parent == null ? null : parent.GetComponent<TMP_InputField>();
+			bool skip = parentField != null && parentField.textComponent == text;
+			bool labelOfButton = parent != null && parent.GetComponent<Button>() != null;
 			for (var t = go.transform; t != null && !skip; t = t.parent)
 			{
 				var group = t.GetComponent<CanvasGroup>();
 				skip = (group != null && group.alpha <= 0.01f)
-					|| (t != go.transform && (t.GetComponent<OptionSpinner>() != null || t.GetComponent<BrochureIndicator>() != null))
-					|| (t == go.transform.parent && t.GetComponent<TMP_InputField>() != null && t.GetComponent<TMP_InputField>().textComponent == text);
-				labelOfButton |= t == go.transform.parent && t.GetComponent<Button>() != null;
+					|| (t != go.transform && (t.GetComponent<OptionSpinner>() != null || t.GetComponent<BrochureIndicator>() != null));
 			}
 			if (skip)
 			{
@@ -376,20 +362,25 @@ public class GameConsole
 					Add(items, "text " + Path(go), ": " + Quote(text.text));
 				}
 			}
-			else if (image != null && indicatorHere == null && image.enabled && image.color.a * image.canvasRenderer.GetAlpha() > 0.01f)
+			else if (image != null && indicatorHere == null && image.enabled && VisibleAlpha(image) > 0.01f)
 			{
 				Add(items, "image " + Path(go), ":" + Describe(image, true));
 			}
 		}
 		var marker = indicator == null ? null : indicator.GetComponent<Image>();
-		if (marker != null && marker.color.a * marker.canvasRenderer.GetAlpha() > 0.01f)
+		if (marker != null && VisibleAlpha(marker) > 0.01f)
 		{
 			var position = indicator.transform.position;
 			var nearest = brochures.OrderBy(b => (b.transform.position - position).sqrMagnitude).FirstOrDefault();
 			var sprite = marker.sprite;
 			items["indicator"] = " at " + (nearest == null ? "?" : nearest.name) + (sprite == null ? "" : " (" + sprite.name + ")");
 		}
-		return items;
+	}
+
+	/// <summary>The alpha drawn: CrossFadeAlpha fades the renderer's alpha, apart from the colour.</summary>
+	static float VisibleAlpha(Image image)
+	{
+		return image.color.a * image.canvasRenderer.GetAlpha();
 	}
 
 	static void Add(Dictionary<string, string> items, string key, string value)
@@ -405,9 +396,8 @@ public class GameConsole
 	static string Describe(Image image, bool always)
 	{
 		string value = image.sprite == null ? "" : " " + image.sprite.name;
-		// CrossFadeAlpha fades the renderer's alpha, apart from the colour.
 		Color colour = image.color;
-		colour.a *= image.canvasRenderer.GetAlpha();
+		colour.a = VisibleAlpha(image);
 		Color32 c = colour;
 		if (always || c.r != 255 || c.g != 255 || c.b != 255 || c.a != 255)
 		{

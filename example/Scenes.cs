@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using GameCommon;
 using GameCommon.Animations;
 using GameCommon.Dialogs;
@@ -15,20 +17,32 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
-	public static readonly string[] Names = { "StartScreen", "TitleScreen", "PracticeLevel", "GameSummary", "BreakScreen" };
+	static readonly (string name, Action build)[] All =
+	{
+		("StartScreen", StartScreen),
+		("TitleScreen", TitleScreen),
+		("PracticeLevel", PracticeLevel),
+		("GameSummary", GameSummary),
+		("BreakScreen", BreakScreen),
+	};
 
+	public static readonly string[] Names = All.Select(scene => scene.name).ToArray();
+
+	/// <summary>Registers every scene; each starts with an EventSystem, then its builder's objects.</summary>
 	public static void Register()
 	{
-		Host.RegisterScene("StartScreen", StartScreen);
-		Host.RegisterScene("TitleScreen", TitleScreen);
-		Host.RegisterScene("PracticeLevel", PracticeLevel);
-		Host.RegisterScene("GameSummary", GameSummary);
-		Host.RegisterScene("BreakScreen", BreakScreen);
+		foreach (var (name, build) in All)
+		{
+			Host.RegisterScene(name, () =>
+			{
+				Obj("EventSystem").AddComponent<EventSystem>();
+				build();
+			});
+		}
 	}
 
 	static void StartScreen()
 	{
-		Obj("EventSystem").AddComponent<EventSystem>();
 		var controller = Obj("StartScreen").AddComponent<StartScreenController>();
 
 		// The language spinner: a viewport showing three labels cloned from an inactive template.
@@ -58,7 +72,6 @@ public static class Scenes
 
 	static void TitleScreen()
 	{
-		Obj("EventSystem").AddComponent<EventSystem>();
 		var root = Obj("TitleScreen");
 		var animations = root.AddComponent<TitleScreenAnimations>();
 		var c = root.AddComponent<TitleScreenController>();
@@ -112,14 +125,12 @@ public static class Scenes
 		c.termsContent = new TextAsset("Terms and conditions (placeholder): your answers are recorded and sent to the assessment provider.");
 		c.instructionDialog = Message("InstructionDialog", "InstructionsOK");
 		c.honestyDialog = Message("HonestyDialog", "Agree");
-		c.loadingIndicator = Text("Loading", null, "Loading...").gameObject;
-		c.loadingIndicator.SetActive(false);
+		c.loadingIndicator = HiddenText("Loading", "Loading...");
 		c.screenFade = Fade();
 	}
 
 	static void PracticeLevel()
 	{
-		Obj("EventSystem").AddComponent<EventSystem>();
 		var root = Obj("PracticeLevel");
 		var animations = root.AddComponent<PromotionalLevelAnimations>();
 		var c = root.AddComponent<PracticeLevelController>();
@@ -191,14 +202,12 @@ public static class Scenes
 
 	static void GameSummary()
 	{
-		Obj("EventSystem").AddComponent<EventSystem>();
 		var c = Obj("GameSummary").AddComponent<GameSummaryController>();
 		c.audioManager = Audio();
 		c.officeSound = Clip("office");
 		c.bgmSound = Clip("summary_music");
 		c.backgroundVolume = 0.5f;
-		c.savingIndicator = Text("Saving", null, "Saving your results...").gameObject;
-		c.savingIndicator.SetActive(false);
+		c.savingIndicator = HiddenText("Saving", "Saving your results...");
 		c.messageDialog = Message("ErrorDialog", "ErrorOK");
 		c.thankYouDialog = Message("ThankYouDialog", "Continue", "Continue");
 		c.continueButton = c.thankYouDialog.GetComponentInChildren<Button>(true).gameObject;
@@ -212,7 +221,6 @@ public static class Scenes
 
 	static void BreakScreen()
 	{
-		Obj("EventSystem").AddComponent<EventSystem>();
 		var c = Obj("BreakScreen").AddComponent<BreakScreenController>();
 		c.audioManager = Audio();
 		c.backgroundLoop = Clip("break_loop");
@@ -223,8 +231,7 @@ public static class Scenes
 		titleButton.gameObject.AddComponent<CanvasGroup>().alpha = 0;
 		titleButton.gameObject.SetActive(false);
 		c.titleScreenButton = titleButton.gameObject;
-		c.loadingIndicator = Text("Loading", null, "Loading...").gameObject;
-		c.loadingIndicator.SetActive(false);
+		c.loadingIndicator = HiddenText("Loading", "Loading...");
 		c.screenFade = Fade();
 	}
 
@@ -253,6 +260,14 @@ public static class Scenes
 		tmp.text = text;
 		tmp.gameObject.AddComponent<TextWrapper>();
 		return tmp;
+	}
+
+	/// <summary>A top-level text, inactive until shown (the loading and saving indicators).</summary>
+	static GameObject HiddenText(string name, string text)
+	{
+		var go = Text(name, null, text).gameObject;
+		go.SetActive(false);
+		return go;
 	}
 
 	static TextWrapper Wrapper(TextMeshProUGUI text)

@@ -15,7 +15,6 @@ public class GameRulesTests
 
 	public GameRulesTests()
 	{
-		Directory.CreateDirectory(DataDir);
 		Application.persistentDataPath = DataDir;
 	}
 
@@ -117,13 +116,19 @@ public class GameRulesTests
 		Host.Reset();
 		Host.RegisterScene("PracticeLevel", () => { });
 		Host.RegisterScene("TitleScreen", () => { });
+		try
+		{
+			SceneManager.LoadScene("PracticeLevel");
+			Assert.Same(SCAPI.personalityInstance, SCAPI.GetLoggerForScene().Target);
 
-		SceneManager.LoadScene("PracticeLevel");
-		Assert.Same(SCAPI.personalityInstance, SCAPI.GetLoggerForScene().Target);
-
-		SceneManager.LoadScene("TitleScreen");
-		Assert.Equal(nameof(SCAPI.LogBoth), SCAPI.GetLoggerForScene().Method.Name);
-		Host.Reset();
+			SceneManager.LoadScene("TitleScreen");
+			Assert.Equal(nameof(SCAPI.LogBoth), SCAPI.GetLoggerForScene().Method.Name);
+			Host.Reset();
+		}
+		finally
+		{
+			Scenes.Register(); // the example's scenes again, for the tests that play them
+		}
 	}
 
 	[Fact]

@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using GameCommon;
 using GameMetricsApi;
 using TMPro;
@@ -47,35 +45,22 @@ sealed class Game
 	/// <summary>Frames until a line holding text is printed; returns what was printed up to the end of that line.</summary>
 	public string See(string text, double seconds = 20)
 	{
-		var clock = Stopwatch.StartNew();
-		for (;;)
+		string news = null;
+		int at = -1;
+		if (!TestWorld.Pump(() => (at = (news = News).IndexOf(text, StringComparison.Ordinal)) >= 0, seconds, console.Frame))
 		{
-			string news = News;
-			int at = news.IndexOf(text, StringComparison.Ordinal);
-			if (at >= 0)
-			{
-				int end = news.IndexOf('\n', at) + 1;
-				seen += end;
-				return news.Substring(0, end).TrimEnd();
-			}
-			if (clock.Elapsed.TotalSeconds > seconds)
-			{
-				string all = output.ToString();
-				Assert.Fail("never printed: " + text + "\nlast printed:\n" + all.Substring(Math.Max(0, all.Length - 4000)));
-			}
-			Frame();
+			string all = output.ToString();
+			Assert.Fail("never printed: " + text + "\nlast printed:\n" + all.Substring(Math.Max(0, all.Length - 4000)));
 		}
+		int end = news.IndexOf('\n', at) + 1;
+		seen += end;
+		return news.Substring(0, end).TrimEnd();
 	}
 
 	public void Run(float seconds)
 	{
-		for (float end = Time.time + seconds; Time.time < end;) Frame();
-	}
-
-	void Frame()
-	{
-		console.Frame();
-		Thread.Sleep(1); // replies arrive on other threads
+		float end = Time.time + seconds;
+		TestWorld.Pump(() => Time.time >= end, double.PositiveInfinity, console.Frame);
 	}
 
 	/// <summary>From the title screen to the login box: Play, then OK on the welcome.</summary>
@@ -125,6 +110,9 @@ public class JobTests : IDisposable
 {
 	static readonly string Data = Shared.DataDir;
 
+	// The example's scenes, once: the tests that register scenes of the same names put them back.
+	static JobTests() => Scenes.Register();
+
 	public JobTests()
 	{
 		Host.Reset();
@@ -134,8 +122,6 @@ public class JobTests : IDisposable
 		SCSavedLogin.Delete(Data);
 		SessionInfo.instance.Clear();
 		I18n.ChangeLocale("en_GB");
-		// Registered by every test: other tests register scenes of the same names.
-		Scenes.Register();
 	}
 
 	public void Dispose()
@@ -145,27 +131,21 @@ public class JobTests : IDisposable
 		I18n.ChangeLocale("en_GB");
 	}
 
-	static INetworkResponse Wait(INetworkResponse response)
-	{
-		Assert.True(SpinWait.SpinUntil(() => response.isFinished, 10000));
-		return response;
-	}
-
 	static API NewApi() => new API(GlobalConsts.GAME_ID_PERSONALITY, GlobalConsts.VERSION_NUMBER, Shared.Url, null);
 
-	static int? Validate(string player, string sessionKey) => Wait(NewApi().ValidateSession(player, sessionKey, null)).GetApiCode();
+	static int? Validate(string player, string sessionKey) => TestWorld.Wait(NewApi().ValidateSession(player, sessionKey, null)).GetApiCode();
 
 	/// <summary>A session whose practice level was started on another run: its saved file, or uploaded.</summary>
 	static string StartedSession(string player, bool upload)
 	{
 		var api = NewApi();
-		string key = (string)Wait(api.ValidateSession(player, "", null)).serverResponse["session_key"];
+		string key = (string)TestWorld.Wait(api.ValidateSession(player, "", null)).serverResponse["session_key"];
 		api.CreateSession(player, key);
 		api.Log("start", GlobalConsts.LEVEL_PRACTICE);
 		string file = api.SaveSession(Data);
 		if (upload)
 		{
-			Assert.True(Wait(api.UploadSession(File.ReadAllText(file))).ok);
+			Assert.True(TestWorld.Wait(api.UploadSession(File.ReadAllText(file))).ok);
 			File.Delete(file);
 		}
 		return key;
@@ -174,7 +154,7 @@ public class JobTests : IDisposable
 	/// <summary>What a successful sign-in leaves (the title screen's part), for tests that start later in the game.</summary>
 	static string SignedIn(string player)
 	{
-		var reply = Wait(SCAPI.personalityInstance.ValidateSession(player, "", null));
+		var reply = TestWorld.Wait(SCAPI.personalityInstance.ValidateSession(player, "", null));
 		string key = (string)reply.serverResponse["session_key"];
 		SCAPI.personalityInstance.CreateSession(player, key);
 		SessionFiller.FillSessionInfo(reply, 1014, player, key);

@@ -260,16 +260,10 @@ public class NetworkTests : IDisposable
 		yield return routine;
 	}
 
-	static INetworkResponse Wait(INetworkResponse response)
-	{
-		Assert.True(TestWorld.Pump(() => response.isFinished));
-		return response;
-	}
-
 	API NewApi(string sessionKey = null)
 	{
 		var api = new API("apt", "1.30.0", world.Url, null);
-		api.CreateSession("alice", sessionKey ?? (string)Wait(api.ValidateSession("alice", null, null)).serverResponse["session_key"]);
+		api.CreateSession("alice", sessionKey ?? (string)TestWorld.Wait(api.ValidateSession("alice", null, null)).serverResponse["session_key"]);
 		return api;
 	}
 
@@ -281,7 +275,7 @@ public class NetworkTests : IDisposable
 
 	static int[] ServerItems(API api, string action)
 	{
-		var items = Wait(api.AptitudeRequest(action, Level)).serverResponse["items"];
+		var items = TestWorld.Wait(api.AptitudeRequest(action, Level)).serverResponse["items"];
 		return Enumerable.Range(0, items.Count).Select(i => (int)items[i]["id"]).ToArray();
 	}
 
@@ -351,7 +345,7 @@ public class NetworkTests : IDisposable
 		string dir = Path.Combine(world.DataDir, "sessions");
 		int offline = 0;
 		var uploader = new SessionUploader(api, dir, null, () => offline++);
-		Func<INetworkResponse> validate = () => Wait(new API("apt", "1.30.0", world.Url, null).ValidateSession("alice", null, null));
+		Func<INetworkResponse> validate = () => TestWorld.Wait(new API("apt", "1.30.0", world.Url, null).ValidateSession("alice", null, null));
 
 		api.Log("start", "practice");
 		TestWorld.RunToEnd(runner, uploader.UploadSession());

@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using GameMetricsApi;
 using UnityEngine;
 using Xunit;
 
@@ -95,17 +97,25 @@ public sealed class TestWorld : IDisposable
 		Assert.True(Pump(() => done), "coroutine did not finish");
 	}
 
-	/// <summary>Frames until condition holds or seconds of real time pass.</summary>
-	public static bool Pump(Func<bool> condition, double seconds = 20)
+	/// <summary>Frames (Host.Frame unless frame is given) until condition holds or seconds of real time pass.</summary>
+	public static bool Pump(Func<bool> condition, double seconds = 20, Action frame = null)
 	{
+		frame ??= Host.Frame;
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		while (!condition())
 		{
 			if (clock.Elapsed.TotalSeconds > seconds) return false;
-			Host.Frame();
-			System.Threading.Thread.Sleep(1);
+			frame();
+			Thread.Sleep(1); // replies arrive on other threads
 		}
 		return true;
+	}
+
+	/// <summary>Waits (running no frames) for the reply, which comes on another thread.</summary>
+	public static INetworkResponse Wait(INetworkResponse response)
+	{
+		Assert.True(SpinWait.SpinUntil(() => response.isFinished, 10000));
+		return response;
 	}
 
 	static IEnumerator Then(IEnumerator routine, Action after)

@@ -14,8 +14,7 @@ public class MetricsServer
     class Aptitude { public HashSet<int> sent = new HashSet<int>(); public Dictionary<int, string> answers = new Dictionary<int, string>(); }
     class Session
     {
-        public string key; public Player player; public List<Level> levels = new List<Level>();
-        public List<JsonData> events = new List<JsonData>();
+        public string key; public List<Level> levels = new List<Level>();
         public Dictionary<string, Aptitude> aptitude = new Dictionary<string, Aptitude>();
         public bool Active => levels.Any(l => l.inProgress || l.completed);
         public bool AllCompleted => levels.Count > 0 && levels.All(l => l.completed);
@@ -112,18 +111,25 @@ public class MetricsServer
         catch (Exception) { } // client gone
     }
 
+    delegate int Handler(JsonData req, out JsonData reply);
+
     int Handle(string method, string path, string body, out JsonData reply)
     {
         if (method == "GET" && path == "/api/ping") { reply = Code(1000); return 200; }
-        bool known = method == "POST" && (path == "/api/validate_session" || path == "/api/sessions"
-            || path == "/api/aptitude/start" || path == "/api/aptitude/resume" || path == "/api/aptitude/answers");
-        if (!known) { reply = Code(1404); return 404; }
+        // An unknown path answers 404 before the body is parsed; a known one needs a JSON object.
+        Handler handler;
+        switch (method == "POST" ? path : null)
+        {
+            case "/api/validate_session": handler = Validate; break;
+            case "/api/sessions": handler = Upload; break;
+            case "/api/aptitude/start": case "/api/aptitude/resume": case "/api/aptitude/answers":
+                handler = (JsonData r, out JsonData o) => AptitudeRequest(path.Substring("/api/aptitude/".Length), r, out o); break;
+            default: reply = Code(1404); return 404;
+        }
         JsonData req;
         try { req = JsonMapper.ToObject(body); } catch (Exception) { req = null; }
         if (req == null || !req.IsObject) { reply = Code(1400); return 400; }
-        if (path == "/api/validate_session") return Validate(req, out reply);
-        if (path == "/api/sessions") return Upload(req, out reply);
-        return AptitudeRequest(path.Substring("/api/aptitude/".Length), req, out reply);
+        return handler(req, out reply);
     }
 
     int Validate(JsonData req, out JsonData reply)
@@ -138,10 +144,11 @@ public class MetricsServer
         if (key == null || !players.TryGetValue(key, out var player)
             || (!string.IsNullOrEmpty(player.pin) && Str(req, "hash") != player.pin)) { reply = Code(1011); return 404; }
         if (player.replyCode != null) { reply = Code(player.replyCode.Value); return 200; }
-        var last = player.sessions.LastOrDefault(s => s.Active || s.key == Str(req, "session_key"));
+        string sessionKey = Str(req, "session_key");
+        var last = player.sessions.LastOrDefault(s => s.Active || s.key == sessionKey);
         if (last != null && !last.AllCompleted) { reply = SessionReply(1015, last); return 200; }
         if ((last != null || player.completed) && !player.retake) { reply = Code(1016); return 409; }
-        var session = new Session { player = player };
+        var session = new Session();
         do session.key = RandomHex(16); while (sessions.ContainsKey(session.key));
         foreach (var l in levelTemplate) session.levels.Add(new Level { id = l.id, type = l.type });
         sessions[session.key] = session;
@@ -175,7 +182,6 @@ public class MetricsServer
         if (Get(req, "events") is JsonData events && events.IsArray)
             foreach (JsonData e in events)
             {
-                session.events.Add(e);
                 string name = Str(e, "name");
                 var args = Get(e, "args");
                 if ((name != "start" && name != "end") || args == null || !args.IsArray || args.Count == 0 || args[0] == null) continue;
