@@ -305,6 +305,24 @@ public class NetworkTests : IDisposable
 	}
 
 	[Fact]
+	public void ItemBufferSendsTheAnswersAfterASkippedItem()
+	{
+		var api = NewApi();
+		var buffer = Buffer(api, runner.StartCoroutine);
+		TestWorld.RunToEnd(runner, buffer.Begin());
+		TestWorld.RunToEnd(runner, buffer.Advance()); // item 1 skipped: nothing to send
+		while (!buffer.itemsCompleted)
+		{
+			buffer.Answer(Correct(buffer.currentItem));
+			TestWorld.RunToEnd(runner, buffer.Advance());
+		}
+		TestWorld.RunToEnd(runner, buffer.End());
+
+		Assert.Equal(new[] { 1 }, ServerItems(api, "resume"));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
 	public void ResumeReplaysSavedAnswersAndSkipsAnsweredItems()
 	{
 		var api = NewApi();

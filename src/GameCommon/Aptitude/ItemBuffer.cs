@@ -404,7 +404,11 @@ public class ItemBuffer<I, A> where I: class, IItem {
         // At most one submission coroutine runs at a time. A later call only swaps the error
         // handlers that the running one uses.
         if (submissionInProgress == null) {
-            submissionInProgress = coroutineStarter(SubmitAnswers());
+            // A submission with nothing to send ends inside coroutineStarter and clears this
+            // marker, so its finished coroutine is not kept.
+            submissionInProgress = new YieldInstruction();
+            var submission = coroutineStarter(SubmitAnswers());
+            if (submissionInProgress != null) submissionInProgress = submission;
         }
     }
 
