@@ -26,6 +26,8 @@ public class DebugPrintRaycastHit : MonoBehaviour
             m_Raycaster.Raycast(m_PointerEventData, results);
 
             Debug.Log("/////// Begin debug output ///////");
+            foreach (RaycastResult result in results)
+                Debug.Log("Hit " + result.gameObject.name);
             Debug.Log("/////// End debug output ///////");
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -6,6 +7,7 @@ using GameCommon;
 using GameMetricsApi;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -546,6 +548,24 @@ public class ComponentTests : IDisposable
 		wait.ButtonPressed(2);
 		Host.Run(0.1f);
 		Assert.Equal((1, (int?)null), (calls, wait.buttonPressed));
+	}
+
+	[Fact]
+	public void DebugPrintRaycastHitLogsEachGraphicUnderAClick()
+	{
+		var canvas = new GameObject("canvas");
+		canvas.AddComponent<GraphicRaycaster>();
+		canvas.AddComponent<EventSystem>();
+		canvas.AddComponent<DebugPrintRaycastHit>();
+		foreach (string name in new[] { "Back", "Front" })
+			Make<Image>(name).transform.SetParent(canvas.transform);
+		var logs = new List<string>();
+		Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+		Host.Frame();
+
+		Host.Tap(Vector2.zero);
+		Host.Frame();
+		Assert.Equal(new[] { "/////// Begin debug output ///////", "Hit Front", "Hit Back", "/////// End debug output ///////" }, logs);
 	}
 
 	[Fact]

@@ -67,6 +67,7 @@ namespace UnityEngine.EventSystems
 
 	public struct RaycastResult
 	{
+		public GameObject gameObject { get; set; }
 	}
 
 	// Sends an event to the handlers on the target object's active and enabled components; handler exceptions are logged.
@@ -229,7 +230,7 @@ namespace UnityEngine.UI
 			{
 				Graphic g = graphics[i];
 				if (!g.enabled || !g.raycastTarget) continue;
-				resultAppendList.Add(new RaycastResult());
+				resultAppendList.Add(new RaycastResult { gameObject = g.gameObject });
 			}
 		}
 	}
