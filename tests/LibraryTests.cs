@@ -80,6 +80,7 @@ public class I18nTests : IDisposable
 		// مرحبا shaped (initial, final, initial, medial, final) and reversed; tag and placeholder kept.
 		Assert.Equal("<b>{0}</b> \uFE8E\uFE92\uFEA3\uFEAE\uFEE3", I18n._("Hello <b>{0}</b>"));
 		Assert.Equal("مرحبا <b>{0}</b>", I18n._("Hello <b>{0}</b>", true));
+		Assert.Equal(I18n._("Hello <b>{0}</b>"), I18n.TranslateMarkedString("Hello <b>{0}</b>"));
 	}
 
 	[Fact]
@@ -183,12 +184,12 @@ public class WidgetTests : IDisposable
 	{
 		var normal = Sprite.Create("normal");
 		var pressed = Sprite.Create("pressed");
-		KeyboardKey Key(string name, KeyCode code, Color textPressed)
+		KeyboardKey Key(string name, KeyCode code, Color textPressed, bool withText = true)
 		{
 			var go = new GameObject(name);
 			go.AddComponent<Image>().sprite = normal;
 			var text = new GameObject(name + "Text");
-			text.transform.SetParent(go.transform);
+			text.transform.SetParent(withText ? go.transform : null);
 			text.AddComponent<TextMeshProUGUI>().color = Color.white;
 			text.AddComponent<TextWrapper>();
 			var key = go.AddComponent<KeyboardKey>();
@@ -196,23 +197,26 @@ public class WidgetTests : IDisposable
 			(key.textNormalColour, key.textPressedColour) = (textPressed == Color.clear ? Color.clear : Color.white, textPressed);
 			return key;
 		}
-		KeyboardKey moving = null, dimming = null;
-		TestWorld.LoadScene("KeyScene", () => { moving = Key("space", KeyCode.Space, Color.clear); dimming = Key("enter", KeyCode.Return, Color.red); });
+		KeyboardKey moving = null, dimming = null, bare = null;
+		TestWorld.LoadScene("KeyScene", () => { moving = Key("space", KeyCode.Space, Color.clear); dimming = Key("enter", KeyCode.Return, Color.red);
+			bare = Key("tab", KeyCode.Tab, Color.clear, withText: false); });
 		var movingText = moving.GetComponentInChildren<TextWrapper>();
 		var dimmingText = dimming.GetComponentInChildren<TextWrapper>();
 		bool Down(KeyboardKey k) => k.GetComponent<Image>().sprite == pressed;
 
 		Host.KeyDown(KeyCode.Space);
 		Host.KeyDown(KeyCode.Return);
+		Host.KeyDown(KeyCode.Tab);
 		Host.Frame();
-		Assert.True(Down(moving) && Down(dimming));
+		Assert.True(Down(moving) && Down(dimming) && Down(bare));
 		Assert.Equal(-20f, movingText.transform.localPosition.y);
 		Assert.Equal((Color.red, 0f), (dimmingText.color, dimmingText.transform.localPosition.y));
 
 		Host.KeyUp(KeyCode.Space);
 		Host.KeyUp(KeyCode.Return);
+		Host.KeyUp(KeyCode.Tab);
 		Host.Frame();
-		Assert.False(Down(moving) || Down(dimming));
+		Assert.False(Down(moving) || Down(dimming) || Down(bare));
 		Assert.Equal(0f, movingText.transform.localPosition.y);
 		Assert.Equal(Color.white, dimmingText.color);
 

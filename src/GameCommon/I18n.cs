@@ -240,7 +240,7 @@ namespace GameCommon
             {
                 return translatedValue;
             }
-            return catalog.GetString(value);
+            return LanguageAdjust(catalog.GetString(value));
         }
 
         /// <summary>
@@ -249,15 +249,14 @@ namespace GameCommon
         /// </summary>
         static void TranslateScenePropertiesIfRequired(Scene scene, LoadSceneMode mode)
         {
-            coroutineHolder.StartCoroutine(TranslateScenePropertiesWhenLoaded());
+            coroutineHolder.StartCoroutine(TranslateScenePropertiesWhenLoaded(scene));
         }
 
 
 /// <summary>
 ///  Coroutine called until the scene is ready, then the scene is scanned and all objects checked.
 /// </summary>
-static IEnumerator TranslateScenePropertiesWhenLoaded() {
-    var scene = SceneManager.GetActiveScene();
+static IEnumerator TranslateScenePropertiesWhenLoaded(Scene scene) {
     while (!scene.isLoaded) {
         yield return new WaitForFixedUpdate(); // Hold off to be safe
     }

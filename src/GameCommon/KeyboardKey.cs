@@ -92,10 +92,11 @@ namespace GameCommon
 				if (pressDown)
 				{
 					GetComponent<Image>().sprite = pressedSprite;
-					this.textObject.transform.localPosition = textPressedPosition;
+					if (this.textObject != null)
+						this.textObject.transform.localPosition = textPressedPosition;
 					return;
 				}
-				else
+				else if (this.textObject != null)
 				{
 					this.textObject.transform.localPosition = textNormalPosition;
 				}
