@@ -27,7 +27,7 @@ public abstract class InstructionActions : MonoBehaviour
 	{
 		while (!Input.GetKeyDown(key))
 		{
-			yield return new WaitForFixedUpdate();
+			yield return null;
 		}
 
 		// Needs an InstructionController on the same GameObject. Setting this flag lets the

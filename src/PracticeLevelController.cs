@@ -62,7 +62,7 @@ public class PracticeLevelController : PersonalityGameLevel
     public AudioClip clickSound;
     public SimpleAudioManager audioManager;
 
-    private bool allowInteraction = true;
+    private bool allowInteraction = false;
     private IAPI api;
     private int? userResponse = null;
     private bool helpShowing = false;
@@ -120,8 +120,8 @@ public class PracticeLevelController : PersonalityGameLevel
 
         yield return StartCoroutine(DoLevelStart());
 
-        // Assigned only after DoLevelStart completes; a tap before this point would reach
-        // BrochureTapped with a null api.
+        // Assigned only after DoLevelStart completes; taps are ignored until interaction is
+        // first enabled below.
         api = SCAPI.personalityInstance;
         loadingIndicator.SetActive(false);
 
@@ -317,6 +317,7 @@ public class PracticeLevelController : PersonalityGameLevel
 
     private void EnableInteraction()
     {
+        if (helpShowing) return;
         allowInteraction = true;
         foreach (var b in this.brochures)
         {

@@ -378,6 +378,7 @@ public class TitleScreenController : MonoBehaviour
                     savedLogin = null;
                 }
                 yield return StartCoroutine(loginInputBox.DisplayFailure(I18n._("msg", "You have already taken this assessment!")));
+                inputPlayerKey = null;
                 continue;
             }
 
@@ -732,8 +733,8 @@ public class TitleScreenController : MonoBehaviour
         SCAPI.LogBoth("show_terms_and_conditions");
         // Logging a dismissal only after DisplayChoice returns brackets the time the terms were
         // open.
-        yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
         termsDialog.gameObject.SetActive(true);
+        yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
         SCAPI.LogBoth("dismiss_terms_and_conditions");
     }
     

@@ -128,7 +128,8 @@ public class TitleScreenLoginBox : MonoBehaviour
 
 		foreach(char c in usernamePart)
 		{
-			newText += ValidateCharacterString(c.ToString());
+			if (ValidateCharacterString(c.ToString()) != '\0')
+				newText += c;
 		}
 
 		// add the id part of string;
@@ -200,6 +201,7 @@ public class TitleScreenLoginBox : MonoBehaviour
 
 		ShowFields();
 		errorMessageHolder.text = string.Empty;
+		okPressed = false;
 	}
 
 	public void OkPressed() 

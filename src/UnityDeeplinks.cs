@@ -32,12 +32,12 @@ public class UnityDeeplinks : MonoBehaviour
 			{
 				string formattedValue = Regex.Replace(value, "[^0-9A-Za-z]", "");
 
-				if (formattedValue.ToLower() == "user") 
+				if (formattedValue.ToLower() == "user" && i + 1 < values.Length) 
 				{
 					userCredentials.playerKey = values.GetValue(i + 1).ToString();
 				}
 				else
-				if (formattedValue.ToLower() == "encrypt") 
+				if (formattedValue.ToLower() == "encrypt" && i + 1 < values.Length) 
 				{
 					userCredentials.passwordHash = values.GetValue(i + 1).ToString();
 				}

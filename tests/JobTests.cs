@@ -237,14 +237,14 @@ public class JobTests : IDisposable
 		game.Run(1);
 		Assert.DoesNotContain("Please wait", game.News);
 
-		// An unknown player types again; the others are sent again as they are, until Back.
+		// An unknown or finished player types again; the other is sent again as it is, until Back.
 		foreach (var (player, message) in new[] { ("nobody", "Username not recognized"),
 			("done", "You have already taken this assessment!"), ("odd", "There was an error verifying your username (Code A1099)") })
 		{
 			game.Do("type Username " + player, "click LoginOK");
 			game.See("text LoginBox/Error: \"" + message);
 			game.Do("click LoginOK");
-			if (player == "nobody")
+			if (player != "odd")
 			{
 				Assert.EndsWith("input Username: \"\"", game.See("input Username:"));
 				continue;
@@ -335,7 +335,10 @@ public class JobTests : IDisposable
 	public void PracticeLevelIsPlayedUploadedAndSummarised()
 	{
 		string key = SignedIn("p5");
+		var exceptions = new List<string>();
+		Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); };
 		var game = new Game("PracticeLevel");
+		game.Do("click Brochure0"); // while the level loads: ignored
 		game.Instructions("DesktopInstructions");
 		game.Do("click RepeatYes");
 		game.Instructions("DesktopInstructions");
@@ -362,6 +365,7 @@ public class JobTests : IDisposable
 		game.See("scene GameSummary");
 		Assert.True(SessionInfo.instance.lastSessionUploadSuccessful);
 		Assert.Equal(1014, Validate("p5", key)); // that session is complete
+		Assert.Empty(exceptions);
 	}
 
 	[Fact]
